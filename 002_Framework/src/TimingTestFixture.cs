@@ -215,7 +215,7 @@ namespace Framework
             {
                 // Throughput collects before every set unless collection is off. PerSet and
                 // PerRepeat behave the same here.
-                if (GarbageCollectMode != GarbageCollectMode.None)
+                if (GarbageCollectMode != GarbageCollectMode.Never)
                     memWatcher.CollectGarbage();
 
                 // Resets the GC counters so each set reports only its own collections.

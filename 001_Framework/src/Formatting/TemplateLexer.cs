@@ -419,7 +419,7 @@ namespace Framework.Formatting
 
 					var tokenType = TokenType.OnOption;
 					// A letter may be followed by '+' or '-' and then '='. For example, "f-="
-					// gives OptionIsOffWithParameter. The bare letter is on by default.
+					// gives OffParameterOption. The bare letter is on by default.
 					if (onOff == '-' || onOff == '+')
 					{
 						if (onOff == '-')
@@ -432,7 +432,7 @@ namespace Framework.Formatting
 					if (onOff == '=')
 					{
 						++this.position;
-						tokenType = tokenType == TokenType.OnOption ? TokenType.OptionIsOnWithParameter : TokenType.OptionIsOffWithParameter;
+						tokenType = tokenType == TokenType.OnOption ? TokenType.OnParameterOption : TokenType.OffParameterOption;
 					}
 
 					return this.CreateToken(tokenType);

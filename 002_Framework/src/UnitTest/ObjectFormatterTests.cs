@@ -1373,7 +1373,7 @@ namespace Framework.UnitTest
 
             // The named argument resolves to the overload that takes maximumLength, which caps the
             // length of the whole result.
-            Assert.AreEqual("Hew", Format(template, Prinomex, maximumLength: 3));
+            Assert.AreEqual("Tel", Format(template, Prinomex, maximumLength: 3));
         }
 
         [Test]
@@ -1381,7 +1381,7 @@ namespace Framework.UnitTest
         {
             string template = "$LastName$$[, ]FirstName$$' ('DateOfBirth')':Uf='yyyy'$";
 
-            Assert.AreEqual("Hew", Format(template, Prinomex, maximumLength: 3));
+            Assert.AreEqual("Tel", Format(template, Prinomex, maximumLength: 3));
         }
 
         [Test]
@@ -1928,6 +1928,7 @@ namespace Framework.UnitTest
       			' Name: Prinomex Teltavik  Age: 42  # of friends: 4.00
 			 */
 		    string template = @"Name: $FirstName$$[ ]LastName$  Age: $Age$  # of friends: $Friends.Count:f='N2'$";
+		    Prinomex = new TestPerson("Prinomex", "Teltavik", "Christian", true, DateTime.Today.AddYears(-42)) { Friends = Prinomex.Friends };
 
 			Assert.AreEqual("Name: Prinomex Teltavik  Age: 42  # of friends: 4.00", Format(template, Prinomex));
 		}
@@ -2315,6 +2316,8 @@ namespace Framework.UnitTest
         {
             // 42
             string template = "$Age;>=55?Senior Citizen;>=30?Adult;>=18?Young Adult;>12?Teenager;>2?Child;Baby$";
+            Prinomex = new TestPerson("Prinomex", "Teltavik", "Christian", true, DateTime.Today.AddYears(-42));
+            Bailey = new TestPerson("Casey", "Teltavik", "Ashford", false, DateTime.Today.AddYears(-9));
             Assert.AreEqual("Adult", Format(template, Prinomex));
 
             // 9
@@ -2326,6 +2329,7 @@ namespace Framework.UnitTest
         {
             // / joins alternatives as OR, and & joins conditions as AND.
             string template = "$Age;=5?Kindergarten;=6/=7/=8/=9/=10?Elementary;>10&<=12?Middle School;>12&<=18?High School;None$";
+            Bailey = new TestPerson("Casey", "Teltavik", "Ashford", false, DateTime.Today.AddYears(-9));
             Assert.AreEqual("None", Format(template, Prinomex)); // 42
             Assert.AreEqual("Elementary", Format(template, Bailey)); // 9
         }
@@ -2335,6 +2339,7 @@ namespace Framework.UnitTest
         {
             // ! negates a condition. Age 9 fails =5 and then matches <11.
             string template = "$Age;=5?Kindergarten;<11?Elementary;>10&<=12?Middle School;>12&<=18&!15?High School;None$";
+            Bailey = new TestPerson("Casey", "Teltavik", "Ashford", false, DateTime.Today.AddYears(-9));
 
             Assert.AreEqual("None", Format(template, Prinomex)); // 42
             Assert.AreEqual("Elementary", Format(template, Bailey)); // 9
@@ -2371,6 +2376,7 @@ namespace Framework.UnitTest
         {
             // @ in a simple format is replaced by the formatted value.
             string template = "$Age;ABC @ XYZ$";
+            Prinomex = new TestPerson("Prinomex", "Teltavik", "Christian", true, DateTime.Today.AddYears(-42));
             Assert.AreEqual("ABC 42 XYZ", Format(template, Prinomex));
         }
 

@@ -329,7 +329,7 @@ namespace Framework.UnitTest
         /// Chains to the parameterless constructor; the portOperations field is seeded by its own
         /// initializer either way.
         /// </summary>
-        public TestPerson(string firstName, string lastName, string middleName, bool isMarried, DateTime? dateOfBirth, DateTime? dateOfDeath)
+        public TestPerson(string firstName, string lastName, string middleName, bool isMarried, DateTime? dateOfBirth, DateTime? dateOfDeath = null)
             : this()
         {
             this.firstName = firstName;

@@ -471,7 +471,7 @@ namespace Framework
                 }
                 else
                 {
-                    return optionResult.Length == 0 || (optionResult == "False" || optionResult != "True");
+                    return optionResult.Length == 0 || optionResult == "False";
                 }
             }
 
@@ -793,9 +793,9 @@ namespace Framework
                     if (this.listFormatter == null)
                     {
                         if (formatOption == null)
-                            this.listFormatter = new ListFormatter(new ObjectFormatter("$.$"));
+                            this.listFormatter = new ListFormatter(new ObjectFormatter("$.$", this.Owner.formatProvider));
                         else if (formatOption is StringLiteral)
-                            this.listFormatter = new ListFormatter(new ObjectFormatter("$.:f='" + this.formatOption + "'$"));
+                            this.listFormatter = new ListFormatter(new ObjectFormatter("$.:f='" + this.formatOption + "'$", this.Owner.formatProvider));
                         else
                             this.listFormatter = new ListFormatter(this.formatOption, this.Owner);
                     }
@@ -833,7 +833,9 @@ namespace Framework
                     object value = commonGetter(cleanValues[i]);
                     if (value != null)
                     {
-                        string text = StringHelper.GetFormattedString(value, formatProvider, formatString);
+                        string text = StringHelper.GetFormattedString(value, formatProvider, formatString).Trim();
+                        if (this.maximumItemLength > 0)
+                            text = StringHelper.Truncate(text, this.maximumItemLength);
                         if (!string.IsNullOrEmpty(text))
                             result.Add(text);
                     }

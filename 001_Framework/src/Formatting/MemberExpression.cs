@@ -135,10 +135,11 @@ namespace Framework.Formatting
 			this.isSelf = name.Length == 0 || name == ".";
 			// Safe to index because name is never empty after normalisation.
 			this.isAlternateSource = !this.isSelf && name[0] == '#';
-			// A simple path excludes self, '#'-prefixed sources, any 'w' option, and format
-			// options whose parameter is anything but a plain literal.
+			// A simple path is a bare member path: no self, '#'-prefixed source, prefix, suffix,
+			// conditional format or option other than an 'f' whose parameter is a plain literal.
 			this.isSimpleMemberPath = this.isSelf == false && this.isAlternateSource == false
-				&& this.containsMaximumWidthOption == false
+				&& this.prefix == null && this.suffix == null && this.conditionalFormattingEvaluator == null
+				&& this.options.Count == (this.formatExpression == null ? 0 : 1)
 				&& (this.formatExpression == null || this.formatExpression is StringLiteral);
 		}
 

@@ -570,6 +570,27 @@ namespace Framework.UnitTest
             Assert.AreEqual("First,Second,Third", Format(template, Prinomex));
         }
 
+        [Test]
+        public void CheckListItemOptionsWithSameTypedItems()
+        {
+            // The friends all share one type, so the item template is read through a cached
+            // getter; the width and the item's own options must still apply.
+            string template = "$Friends:i='3'f='$FirstName$'$";
+            Assert.AreEqual("Mic,Dwi,Jim,Pam", Format(template, Prinomex));
+
+            template = "$Friends:f='$FirstName:c$'$";
+            Assert.AreEqual("MICHAEL,DWIGHT,JIM,PAM", Format(template, Prinomex));
+        }
+
+        [Test]
+        public void CheckSortedListKeepsFormatProvider()
+        {
+            string template = "$.:f='n1'l='; 's$";
+            double[ ] targets = { 2.3, 1234.5 };
+
+            Assert.AreEqual("1.234,5; 2,3", Format(template, targets, new CultureInfo("de-DE")));
+        }
+
 
 		/// <summary>
 		/// This parses without formatting, so the syntax tests fail only through
@@ -976,6 +997,10 @@ namespace Framework.UnitTest
 
             template = "$LastName:d-='$FalseValue$'$";
             Assert.AreEqual("Teltavik", Format(template, Prinomex));
+
+            // Any text that d passes, not only "True", hides the member under d-.
+            template = "$LastName:d-='$FirstName$'$";
+            Assert.AreEqual("", Format(template, Prinomex));
         }
 
 		[Test]

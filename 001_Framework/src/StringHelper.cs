@@ -130,13 +130,12 @@ namespace Framework
             Guard.NotNull(items, "items");
             Guard.NotNullInList(items, "items");
 
-            return FindDuplicateStringsIndexesCore(items, comparer);
+            return FindDuplicateStringsIndexesCore(items, comparer ?? StringComparer.InvariantCultureIgnoreCase);
         }
 
         /// <summary>
-        /// A null comparer makes both dictionaries use default ordinal, case-sensitive equality,
-        /// not the invariant ignore-case comparer the summary mentions. Only values seen at least
-        /// twice appear in the result.
+        /// A null comparer makes both dictionaries use default ordinal, case-sensitive equality.
+        /// Only values seen at least twice appear in the result.
         /// </summary>
         internal static Dictionary<string, List<int>> FindDuplicateStringsIndexesCore(IList<string> items, StringComparer comparer = null)
         {
@@ -168,7 +167,7 @@ namespace Framework
                     if (!dictionary.TryGetValue(value, out indexes))
                     {
                         indexes = new List<int> { firstIndex };
-                        dictionary.Add(value, indexes);
+                        dictionary.Add(items[firstIndex], indexes);
                     }
 
                     indexes.Add(i);
@@ -651,7 +650,7 @@ namespace Framework
         /// </returns>
         public static string ToTitleCase(string value)
         {
-            return ToTitleCase(value, false);
+            return ToTitleCase(value, true);
         }
 
         public static string ToTitleCase(string value, bool preserveUpperCase)

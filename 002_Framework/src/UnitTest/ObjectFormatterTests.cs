@@ -573,8 +573,8 @@ namespace Framework.UnitTest
         [Test]
         public void CheckListItemOptionsWithSameTypedItems()
         {
-            // The friends all share one type, so the item template is read through a cached
-            // getter; the width and the item's own options must still apply.
+            // The friends all share one type, so a cached getter may read the item template; the
+            // width and the item's own options must still apply.
             string template = "$Friends:i='3'f='$FirstName$'$";
             Assert.AreEqual("Mic,Dwi,Jim,Pam", Format(template, Prinomex));
 

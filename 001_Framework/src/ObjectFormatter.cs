@@ -785,7 +785,7 @@ namespace Framework
                     return StringHelper.BuildList(cleanValues, separator, lastSeparator, this.formatOption == null ? null : this.formatOption.ToString(), null, null, this.Owner.formatProvider, this.maximumItemLength);
 
                 // When all items share one runtime type and the format is a plain member path, a
-                // cached getter replaces a full template format.
+                // cached getter replaces a full template format, unless a value is itself a list.
                 string[] result = TrySimpleMemberPathList(cleanValues);
 
                 if (result == null)
@@ -831,6 +831,8 @@ namespace Framework
                 for (int i = 0; i < cleanValues.Count; i++)
                 {
                     object value = commonGetter(cleanValues[i]);
+                    if (!(value is string) && value is IEnumerable)
+                        return null;
                     if (value != null)
                     {
                         string text = StringHelper.GetFormattedString(value, formatProvider, formatString).Trim();

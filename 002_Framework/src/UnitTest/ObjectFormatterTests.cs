@@ -574,12 +574,16 @@ namespace Framework.UnitTest
         public void CheckListItemOptionsWithSameTypedItems()
         {
             // The friends all share one type, so a cached getter may read the item template; the
-            // width and the item's own options must still apply.
+            // width and the item's own options must still apply, and a member that is a list must
+            // still be formatted as a list.
             string template = "$Friends:i='3'f='$FirstName$'$";
             Assert.AreEqual("Mic,Dwi,Jim,Pam", Format(template, Prinomex));
 
             template = "$Friends:f='$FirstName:c$'$";
             Assert.AreEqual("MICHAEL,DWIGHT,JIM,PAM", Format(template, Prinomex));
+
+            template = "$Friends:f='$SimpleListProperty$'l='; '$";
+            Assert.AreEqual("First,Second,Third; First,Second,Third; First,Second,Third; First,Second,Third", Format(template, Prinomex));
         }
 
         [Test]

@@ -124,12 +124,15 @@ namespace Framework
             TypeAndPath key = new TypeAndPath(type, path);
 
             GenericGetter getter;
-            // The Dictionary has no lock, so calls on several threads at once can corrupt it; a
-            // miss builds the getter and stores it, and a null result is also cached.
-            if (!Cache.TryGetValue(key, out getter))
+            // The Dictionary is locked, so calls on several threads at once are safe; a miss
+            // builds the getter and stores it, and a null result is also cached.
+            lock (Cache)
             {
-                getter = CreateDynamicGetter(type, path);
-                Cache[key] = getter;
+                if (!Cache.TryGetValue(key, out getter))
+                {
+                    getter = CreateDynamicGetter(type, path);
+                    Cache[key] = getter;
+                }
             }
 
             return getter;
@@ -207,12 +210,14 @@ namespace Framework
                 if (memberInfo == null)
                     return null;
 
-                // Returns a null getter when a segment does not match, so the caller falls back to
-                // ManualGetter; an unusable method instead returns NullGetter, and every value
-                // then reads as null.
+                // Returns a null getter when a segment does not match or is static, so the caller
+                // falls back to ManualGetter; an unusable method instead returns NullGetter, and
+                // every value then reads as null.
                 if (memberInfo is FieldInfo)
                 {
                     FieldInfo fieldInfo = (FieldInfo)memberInfo;
+                    if (fieldInfo.IsStatic)
+                        return null;
 
                     // If the type is a value type unbox it
                     if (currentType.IsValueType)
@@ -230,6 +235,8 @@ namespace Framework
                     MethodInfo methodInfo = memberInfo as PropertyInfo != null 
                         ? ((PropertyInfo)memberInfo).GetGetMethod(true)
                         : memberInfo as MethodInfo;
+                    if (methodInfo != null && methodInfo.IsStatic)
+                        return null;
 
                     // Make sure it's a valid method 
                     if (methodInfo == null || methodInfo.GetParameters().Length != 0 || methodInfo.ReturnType == typeof(void))
@@ -272,8 +279,8 @@ namespace Framework
             // Return the value
             generator.Emit(OpCodes.Ret);
 
-            // CreateDelegate is where invalid IL, such as a static member or a mismatched struct,
-            // would surface, and GetValue's catch turns that into null.
+            // CreateDelegate is where invalid IL, such as a mismatched struct, would surface, and
+            // GetValue's catch turns that into null.
             return (GenericGetter)method.CreateDelegate(typeof(GenericGetter));
         }
 

@@ -87,9 +87,10 @@ namespace Framework
 							isNumber = true;
 							var dateTime = Convert.ToDateTime(value);
 							// A value with no time part is compared with today, and any other
-							// value with now, each in the value's own Kind. A date equal to today
-							// therefore reads as zero.
-							return dateTime == dateTime.Date ? new NumberState(dateTime, DateTime.SpecifyKind(DateTime.Today, dateTime.Kind)) : new NumberState(dateTime, DateTime.SpecifyKind(DateTime.Now, dateTime.Kind));
+							// value with now, each in the value's own Kind; a UTC value is read
+							// against the UTC clock. A date equal to today therefore reads as zero.
+							var now = dateTime.Kind == DateTimeKind.Utc ? DateTime.UtcNow : DateTime.Now;
+							return dateTime == dateTime.Date ? new NumberState(dateTime, DateTime.SpecifyKind(now.Date, dateTime.Kind)) : new NumberState(dateTime, DateTime.SpecifyKind(now, dateTime.Kind));
 
 						case TypeCode.Object:
 							if (value is TimeSpan)

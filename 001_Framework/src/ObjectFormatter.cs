@@ -16,7 +16,7 @@ namespace Framework
     {
         /// <summary>
         /// Parsed templates are shared by every instance and keyed by the exact template text. The
-        /// dictionary is not locked.
+        /// dictionary is locked while it is read or written.
         /// </summary>
         private static readonly Dictionary<string, IObjectFormatterElement[]> TemplateCache = new Dictionary<string, IObjectFormatterElement[]>();
 
@@ -47,11 +47,14 @@ namespace Framework
             IObjectFormatterElement[] templateElements;
             // Passing noCache only skips storing a newly parsed template. A template that is
             // already cached is still returned.
-            if (!TemplateCache.TryGetValue(template, out templateElements))
+            lock (TemplateCache)
             {
-                templateElements = TemplateParser.Parse(template);
-                if (!noCache)
-                    TemplateCache[template] = templateElements;
+                if (!TemplateCache.TryGetValue(template, out templateElements))
+                {
+                    templateElements = TemplateParser.Parse(template);
+                    if (!noCache)
+                        TemplateCache[template] = templateElements;
+                }
             }
             return templateElements;
         }
@@ -369,14 +372,13 @@ namespace Framework
                             result = firstNonEmptyString;
                         else
                             result = this.buffer.ToString();
-
-                        // The buffer is kept for reuse but emptied here. This line is skipped if
-                        // an element throws, so the buffer is cleared only on success.
-                        this.buffer.Length = 0;
                     }
                 }
                 finally
                 {
+                    // The buffer is kept for reuse but emptied here, also when an element throws.
+                    if (this.buffer != null)
+                        this.buffer.Length = 0;
                     this.target = null;
                     this.pendingSeparator = null;
                     this.isBlank = true;
@@ -614,9 +616,8 @@ namespace Framework
                         {
                             // Zero-pads the position within a duplicate group to the number of
                             // digits of the group size. For example, 12 duplicates give
-                            // "01".."12". A size of exactly 10 gives 1 digit, so "10" overflows
-                            // the width.
-                            int numberOfDigits = (int)Math.Ceiling(Math.Log10(this.uniqueListCount));
+                            // "01".."12", and 10 give "01".."10".
+                            int numberOfDigits = (int)Math.Log10(this.uniqueListCount) + 1;
                             return (this.uniqueListIndex + 1).ToString("D" + numberOfDigits);
                         }
                         // Outside a unique pass, "#" is the 1-based list position.

@@ -317,7 +317,7 @@ namespace Framework
             var threadPriority = Thread.CurrentThread.Priority;
             Thread.CurrentThread.Priority = UseHighPriorityThread ? ThreadPriority.Highest : ThreadPriority.Normal;
 
-            var results = new Result[Math.Min(TimingCount, 1000)];
+            var results = new Result[TimingCount];
             var timer = new Stopwatch();
             var memWatcher = new MemWatcher();
             // When true, one stopwatch span covers the whole set, so per-repeat garbage collection

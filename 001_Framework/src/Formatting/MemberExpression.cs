@@ -15,9 +15,11 @@ namespace Framework.Formatting
 			List<OptionElement> options,
 			List<ConditionalFormatElement> conditions)
 		{
-			// Doubled dots collapse and leading dots are dropped. For example, "..a..b" becomes
+			// Runs of dots collapse and leading dots are dropped. For example, "..a...b" becomes
 			// ".a.b" and then "a.b". A name made only of dots becomes "." and counts as self.
-			name = name.Replace("..", ".").TrimStart('.');
+			while (name.Contains(".."))
+				name = name.Replace("..", ".");
+			name = name.TrimStart('.');
 			if (name.Length == 0)
 				name = ".";
 

@@ -100,6 +100,7 @@ namespace Framework.Formatting
 					break;
 				case TokenType.SimpleFormatLiteralText:
 					tokenData = tokenData.Replace("$$", "$");
+					tokenData = tokenData.Replace("::", ":");
 					break;
 			}
 

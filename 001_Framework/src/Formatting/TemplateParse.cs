@@ -413,14 +413,14 @@ namespace Framework.Formatting
 
 		private decimal GetNumber()
 		{
-			// Only a sign and a decimal point are allowed, so "1,000" and "1e3" fail. The null
-			// provider means the current culture's decimal separator applies.
+			// Only a sign and a decimal point are allowed, so "1,000" and "1e3" fail. The decimal
+			// point is always '.', whatever the current culture.
 			decimal number;
 			string numberText = this.Consume(TokenType.ComplexFormatCompareNumber);
 
 			if (
 				!decimal.TryParse(
-					numberText, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, null, out number))
+					numberText, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out number))
 			{
 				throw new TemplateParseException(
 					string.Format("Failed to read invalid decimal number: '{0}'", numberText));

@@ -1,3 +1,4 @@
+using System;
 using NUnit.Framework;
 
 namespace Framework.UnitTest
@@ -19,6 +20,13 @@ namespace Framework.UnitTest
             Assert.IsTrue(word.IsOne);
 
             Assert.IsTrue(NumberState.FromObject(new object()).IsError);
+        }
+
+        [Test]
+        public void FromObjectComparesAUtcDateWithTheUtcClock()
+        {
+            Assert.IsTrue(NumberState.FromObject(DateTime.UtcNow.AddMinutes(30)).IsPositive);
+            Assert.IsTrue(NumberState.FromObject(DateTime.UtcNow.AddMinutes(-30)).IsNegative);
         }
     }
 }

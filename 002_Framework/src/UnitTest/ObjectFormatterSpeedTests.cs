@@ -285,6 +285,8 @@ namespace Framework.UnitTest
             string SResultB = null;
             string EResultS = null;
             string EResultB = null;
+            Simon = new TestPerson("Oliver", "Brandt", "Henry", true, DateTime.Today.AddYears(-42), null);
+            Bailey = new TestPerson("Chloe", "Brandt", "Maple", false, DateTime.Today.AddYears(-9), null);
 
             // Only the results of the last iteration survive the loop. The asserts check those, so
             // the timed loop also serves as a correctness check.
@@ -299,8 +301,7 @@ namespace Framework.UnitTest
                 }
             });
 
-            // These expectations depend on the Age each person reports when the test runs, since
-            // Setup fixes only the birth dates.
+            // Simon is 42 and Bailey 9 on any day, since their birth dates are set from today above.
             Assert.AreEqual("Adult", SResultS);
             Assert.AreEqual("Child", SResultB);
             Assert.AreEqual("None", EResultS);

@@ -595,6 +595,15 @@ namespace Framework.UnitTest
             Assert.AreEqual("1.234,5; 2,3", Format(template, targets, new CultureInfo("de-DE")));
         }
 
+        [Test]
+        public void CheckReusedFormatterDropsTextOfAFailedFormat()
+        {
+            var formatter = new ObjectFormatter("$FirstName$ $DateOfBirth:f='%'$");
+
+            Assert.Throws<FormatException>(() => formatter.Format(Prinomex));
+            Assert.AreEqual("Michael ", formatter.Format(new TestPerson { FirstName = "Michael" }));
+        }
+
 
 		/// <summary>
 		/// This parses without formatting, so the syntax tests fail only through
@@ -1173,8 +1182,8 @@ namespace Framework.UnitTest
 		[Test]
 		public void CheckCapitalisationOn()
         {
-            // C+ and a bare C capitalise the first letter and lower the rest. C- leaves the text
-            // as it is.
+            // C+ and a bare C capitalise the first letter and lower the rest. C- does the same
+            // but keeps all-capital words as they are.
             string template = "$LastName:C+$$[, ]FirstName:C+$";
 
             // The field is replaced after Setup, so only this test sees the mixed-case names.
@@ -1894,6 +1903,7 @@ namespace Framework.UnitTest
 			string template = "$.;is $$@$";
 
 			Assert.AreEqual("is $123", Format(template, 123));
+			Assert.AreEqual("is: 123", Format("$.;is:: @$", 123));
 		}
 
 		[Test]
@@ -2361,6 +2371,21 @@ namespace Framework.UnitTest
             Bailey = new TestPerson("Casey", "Teltavik", "Ashford", false, DateTime.Today.AddYears(-9));
             Assert.AreEqual("None", Format(template, Prinomex)); // 42
             Assert.AreEqual("Elementary", Format(template, Bailey)); // 9
+        }
+
+        [Test]
+        public void CheckComplexConditionNumberIsReadTheSameInEveryCulture()
+        {
+            CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.AreEqual("Big", Format("$.;>1.5?Big;Small$", 2));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
         
 		[Test]

@@ -65,6 +65,13 @@ namespace Framework.UnitTest
             TimeProcess(() => count++);
 
             Assert.AreEqual(3 * 4 + 1, count);
+
+            // More than 1000 sets still records a result for every set.
+            TimingCount = 1001;
+            RepeatCount = 1;
+            count = 0;
+            TimeProcess(() => count++);
+            Assert.AreEqual(1001 + 1, count);
         }
 
         [Test]

@@ -637,10 +637,10 @@ namespace Framework
             {
                 switch (memberExpression.UniqueDependencyOrWeakDependencyName)
                 {
-                    case 'U':
+                    case ObjectFormatterOptions.UniqueDependencyOption:
                         return this.IsUniqueDependencyExpressionActive(memberExpression, isStrongDependency: true);
 
-                    case 'u':
+                    case ObjectFormatterOptions.WeakUniqueDependencyOption:
                         return this.IsUniqueDependencyExpressionActive(memberExpression, isStrongDependency: false);
 
                     default:

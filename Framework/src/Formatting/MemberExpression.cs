@@ -42,32 +42,32 @@ namespace Framework.Formatting
 			if (conditions != null && conditions.Count > 0)
 				this.conditionalFormattingEvaluator = new ConditionalFormattingEvaluator(conditions);
 
-			this.containsMaximumWidthOption = this.ContainsOption('w');
-			this.containsCapitaliseOption = this.ContainsOption('C');
-			this.containsCaseOption = this.ContainsOption('c');
-			this.containsZeroOption = this.ContainsOption('z');
-			this.containsFullFormatOption = this.ContainsOption('F');
-			this.containsUniqueDependencyOption = this.ContainsOption('U');
-			this.containsWeakUniqueDependencyOption = this.ContainsOption('u');
+			this.containsMaximumWidthOption = this.ContainsOption(ObjectFormatterOptions.MaximumWidthOption);
+			this.containsCapitaliseOption = this.ContainsOption(ObjectFormatterOptions.CapitaliseOption);
+			this.containsCaseOption = this.ContainsOption(ObjectFormatterOptions.CaseOption);
+			this.containsZeroOption = this.ContainsOption(ObjectFormatterOptions.ZeroOption);
+			this.containsFullFormatOption = this.ContainsOption(ObjectFormatterOptions.FullFormatOption);
+			this.containsUniqueDependencyOption = this.ContainsOption(ObjectFormatterOptions.UniqueDependencyOption);
+			this.containsWeakUniqueDependencyOption = this.ContainsOption(ObjectFormatterOptions.WeakUniqueDependencyOption);
 			// Trimming is on unless 't' is present and switched off.
-			this.shouldTrim = this.ContainsOption('t') == false || this.OptionIsOn('t');
-			this.isUniqueWeakDependencyOptionOn = this.OptionIsOn('u');
-			this.isCaseOptionOn = this.OptionIsOn('c');
-			this.isCapitalizeOptionOn = this.OptionIsOn('C');
-			this.containsBlankReplacementOption = this.ContainsOption('b');
-			this.formatExpression = this.GetOptionExpression('f');
-			this.listItemWidthExpression = this.GetOptionExpression('i');
-			this.listSeparatorExpression = this.GetOptionExpression('l');
-			this.listLastSeparatorExpression = this.GetOptionExpression('L');
-			this.singularExpression = this.GetOptionExpression('p');
-			this.pluralExpression = this.GetOptionExpression('P');
-			this.maximumWidthExpression = this.GetOptionExpression('w');
-			this.zeroExpression = this.GetOptionExpression('z');
-			this.nullOption = this.GetOptionExpression('n');
-			this.fullFormatOption = this.GetOptionExpression('F');
+			this.shouldTrim = this.ContainsOption(ObjectFormatterOptions.TrimOption) == false || this.OptionIsOn(ObjectFormatterOptions.TrimOption);
+			this.isUniqueWeakDependencyOptionOn = this.OptionIsOn(ObjectFormatterOptions.WeakUniqueDependencyOption);
+			this.isCaseOptionOn = this.OptionIsOn(ObjectFormatterOptions.CaseOption);
+			this.isCapitalizeOptionOn = this.OptionIsOn(ObjectFormatterOptions.CapitaliseOption);
+			this.containsBlankReplacementOption = this.ContainsOption(ObjectFormatterOptions.BlankDependencyOption);
+			this.formatExpression = this.GetOptionExpression(ObjectFormatterOptions.FormatOption);
+			this.listItemWidthExpression = this.GetOptionExpression(ObjectFormatterOptions.ListItemWidthOption);
+			this.listSeparatorExpression = this.GetOptionExpression(ObjectFormatterOptions.ListSeparatorOption);
+			this.listLastSeparatorExpression = this.GetOptionExpression(ObjectFormatterOptions.ListLastSeparatorOption);
+			this.singularExpression = this.GetOptionExpression(ObjectFormatterOptions.SingularOption);
+			this.pluralExpression = this.GetOptionExpression(ObjectFormatterOptions.PluralOption);
+			this.maximumWidthExpression = this.GetOptionExpression(ObjectFormatterOptions.MaximumWidthOption);
+			this.zeroExpression = this.GetOptionExpression(ObjectFormatterOptions.ZeroOption);
+			this.nullOption = this.GetOptionExpression(ObjectFormatterOptions.NullOption);
+			this.fullFormatOption = this.GetOptionExpression(ObjectFormatterOptions.FullFormatOption);
 
 			{
-				var dependencyOption = this.GetOption('d');
+				var dependencyOption = this.GetOption(ObjectFormatterOptions.DependencyOption);
 				// A 'd' option without a parameter counts as off. ContainsDependencyOption still
 				// reports it as present.
 				if (dependencyOption == null || dependencyOption.Parameter == null)
@@ -83,7 +83,7 @@ namespace Framework.Formatting
 			}
 
 			{
-				var globalDependencyOption = this.GetOption('D');
+				var globalDependencyOption = this.GetOption(ObjectFormatterOptions.GlobalDependencyOption);
 				if (globalDependencyOption == null)
 				{
 					this.containsGlobalDependencyOption = false;
@@ -97,7 +97,7 @@ namespace Framework.Formatting
 			}
 
 			{
-				var sortOption = this.GetOption('s');
+				var sortOption = this.GetOption(ObjectFormatterOptions.SortTargetStringsOption);
 				if (sortOption == null)
 				{
 					this.containsSortTargetStringOption = false;
@@ -109,7 +109,7 @@ namespace Framework.Formatting
 					this.isSortTargetStringOptionOn = sortOption.IsOn;
 				}
 
-				sortOption = this.GetOption('S');
+				sortOption = this.GetOption(ObjectFormatterOptions.SortSourceItemsOption);
 				if (sortOption == null)
 				{
 					this.containsSortSourceItemsOption = false;
@@ -123,14 +123,14 @@ namespace Framework.Formatting
 			}
 
 			// Note that we store the name for the dependency options instead of just a bool because when we specify a unique dependency it shouldn't resolve the members to a list.
-			if (this.GetOption('U') != null)
-				this.uniqueDependencyOrWeakDependencyName = 'U';
-			else if (this.GetOption('u') != null)
-				this.uniqueDependencyOrWeakDependencyName = 'u';
+			if (this.GetOption(ObjectFormatterOptions.UniqueDependencyOption) != null)
+				this.uniqueDependencyOrWeakDependencyName = ObjectFormatterOptions.UniqueDependencyOption;
+			else if (this.GetOption(ObjectFormatterOptions.WeakUniqueDependencyOption) != null)
+				this.uniqueDependencyOrWeakDependencyName = ObjectFormatterOptions.WeakUniqueDependencyOption;
 			else
 				this.uniqueDependencyOrWeakDependencyName = '\0';
 
-			this.containsDependencyOption = this.ContainsOption('d');
+			this.containsDependencyOption = this.ContainsOption(ObjectFormatterOptions.DependencyOption);
 			// 'b' counts as a line dependency alongside 'd' and 'D'.
 			this.hasNonListDependencies = this.containsDependencyOption || this.containsGlobalDependencyOption || this.containsBlankReplacementOption;
 

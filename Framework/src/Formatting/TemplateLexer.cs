@@ -39,7 +39,7 @@ namespace Framework.Formatting
 				case LexMode.SimpleConditionalFormat:
 					return this.NextSimpleConditionalFormat();
 				default:
-					throw new CodeShouldBeUnreachableException(string.Format("Encountered invalid lexer mode: '{0}'", this.currentMode));
+					throw new CodeShouldBeUnreachableException(string.Format(ParseErrors.InvalidLexerMode, this.currentMode));
 			}
 		}
 
@@ -164,7 +164,7 @@ namespace Framework.Formatting
 					if (char.IsLetter(next) || next == '_' || next == '#' || next == '.')
 						return this.ReadMemberPath();
 
-					throw new TemplateParseException(string.Format("Invalid character found in {1}: '{0}'.", next, "Expression"), this.position);
+					throw new TemplateParseException(string.Format(ParseErrors.InvalidCharacter, next, "Expression"), this.position);
 			}
 		}
 
@@ -413,7 +413,7 @@ namespace Framework.Formatting
 					return this.CreateToken(TokenType.QuotedStringStart);
 				default:
 					if (!char.IsLetter(next))
-						throw new TemplateParseException(string.Format("Invalid character found in {1}: '{0}'.", next, "Option List"), this.position);
+						throw new TemplateParseException(string.Format(ParseErrors.InvalidCharacter, next, "Option List"), this.position);
 
 					++this.position;
 					var onOff = this.LookAhead(0);

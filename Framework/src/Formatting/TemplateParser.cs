@@ -109,7 +109,7 @@ namespace Framework.Formatting
 			if (token.TokenType != tokenType)
 			{
 				throw new TemplateParseException(
-					string.Format("Unexpected token: '{0}'. Was expecting '{1}'.", token.TokenType, tokenType));
+					string.Format(ParseErrors.TokenMismatch, token.TokenType, tokenType));
 			}
 
 			return token.Data;
@@ -158,7 +158,7 @@ namespace Framework.Formatting
 				case TokenType.TextData:
 					return new StringLiteral(this.Consume().Data);
 				default:
-					throw new TemplateParseException(string.Format("Unexpected token: '{0}'.", this.CurrentToken.TokenType));
+					throw new TemplateParseException(string.Format(ParseErrors.UnexpectedToken, this.CurrentToken.TokenType));
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace Framework.Formatting
 				switch (this.CurrentToken.TokenType)
 				{
 					case TokenType.EOF:
-						throw new TemplateParseException("Unexpected end-of-file.");
+						throw new TemplateParseException(ParseErrors.UnexpectedEndOfFile);
 					case TokenType.QuotedStringEnd:
 						this.Consume();
 						goto done;
@@ -191,7 +191,7 @@ namespace Framework.Formatting
 
 					default:
 						throw new TemplateParseException(
-							string.Format("Unexpected token: '{0}'.", this.CurrentToken.TokenType));
+							string.Format(ParseErrors.UnexpectedToken, this.CurrentToken.TokenType));
 				}
 			}
 
@@ -225,7 +225,7 @@ namespace Framework.Formatting
 				switch (this.CurrentToken.TokenType)
 				{
 					case TokenType.EOF:
-						throw new TemplateParseException("Unexpected end-of-file.");
+						throw new TemplateParseException(ParseErrors.UnexpectedEndOfFile);
 
 					case TokenType.QuotedStringStart:
 						expression.Add(this.ReadQuotedString());
@@ -241,7 +241,7 @@ namespace Framework.Formatting
 						goto done;
 
 					default:
-						throw new TemplateParseException(string.Format("Unexpected token: '{0}'.", this.CurrentToken.TokenType));
+						throw new TemplateParseException(string.Format(ParseErrors.UnexpectedToken, this.CurrentToken.TokenType));
 				}
 			}
 
@@ -276,7 +276,7 @@ namespace Framework.Formatting
 				switch (consumed.TokenType)
 				{
 					case TokenType.EOF:
-						throw new TemplateParseException("Unexpected end-of-file.");
+						throw new TemplateParseException(ParseErrors.UnexpectedEndOfFile);
 
 					case TokenType.RBracket:
 						this.Consume();
@@ -291,7 +291,7 @@ namespace Framework.Formatting
 						break;
 
 					default:
-						throw new TemplateParseException(string.Format("Unexpected token: '{0}'.", this.CurrentToken.TokenType));
+						throw new TemplateParseException(string.Format(ParseErrors.UnexpectedToken, this.CurrentToken.TokenType));
 				}
 			}
 
@@ -334,7 +334,7 @@ namespace Framework.Formatting
 						goto done;
 					
 					case TokenType.EOF:
-						throw new TemplateParseException("Unexpected end-of-file.");
+						throw new TemplateParseException(ParseErrors.UnexpectedEndOfFile);
 
 					case TokenType.GenericEndOfMode:
 						this.Consume();
@@ -350,7 +350,7 @@ namespace Framework.Formatting
 						// rejected.
 						if (hasComplexFormat && hasSimpleFormat)
 						{
-							throw new TemplateParseException("Only one Simple Format can follow a Complex Format.");
+							throw new TemplateParseException(ParseErrors.MultipleSimpleFormatsAfterComplexFormat);
 						}
 
 						var simpleFormat = this.ReadSimpleConditionalFormatExpression();
@@ -360,7 +360,7 @@ namespace Framework.Formatting
 					case TokenType.ComplexFormatComparisonOperator:
 						if (hasSimpleFormat)
 						{
-							throw new TemplateParseException("A Complex Format cannot follow an Simple Format");
+							throw new TemplateParseException(ParseErrors.ComplexFormatCannotFollowSimpleFormat);
 						}
 
 						// loop over multiple complex format components.
@@ -376,7 +376,7 @@ namespace Framework.Formatting
 
 					default:
 						throw new TemplateParseException(
-							string.Format("Invalid token found in {1}: '{0}'.", this.CurrentToken.TokenType, "Conditional Format List"));
+							string.Format(ParseErrors.InvalidToken, this.CurrentToken.TokenType, "Conditional Format List"));
 				}
 			}
 
@@ -392,7 +392,7 @@ namespace Framework.Formatting
 
 			if (!comparisonOperatorLookup.TryGetValue(op, out comparisonOperator))
 			{
-				throw new TemplateParseException(string.Format("'{0}' is not a valid Comparison Operator.", op));
+				throw new TemplateParseException(string.Format(ParseErrors.InvalidComparisonOperator, op));
 			}
 
 			return comparisonOperator;
@@ -405,7 +405,7 @@ namespace Framework.Formatting
 
 			if (!combineOperatorLookup.TryGetValue(op, out combineOperator))
 			{
-				throw new TemplateParseException(string.Format("'{0}' is not a valid Conditional Operator.", op));
+				throw new TemplateParseException(string.Format(ParseErrors.InvalidConditionalOperator, op));
 			}
 
 			return combineOperator;
@@ -423,7 +423,7 @@ namespace Framework.Formatting
 					numberText, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out number))
 			{
 				throw new TemplateParseException(
-					string.Format("Failed to read invalid decimal number: '{0}'", numberText));
+					string.Format(ParseErrors.InvalidDecimalNumber, numberText));
 			}
 
 			return number;
@@ -480,7 +480,7 @@ namespace Framework.Formatting
 				switch (this.CurrentToken.TokenType)
 				{
 					case TokenType.EOF:
-						throw new TemplateParseException("Unexpected end-of-file.");
+						throw new TemplateParseException(ParseErrors.UnexpectedEndOfFile);
 
 					case TokenType.GenericEndOfMode:
 						this.Consume();
@@ -510,7 +510,7 @@ namespace Framework.Formatting
 
 					default:
 						throw new TemplateParseException(
-							string.Format("Invalid token found in {1}: '{0}'.", this.CurrentToken.TokenType, "Option List"));
+							string.Format(ParseErrors.InvalidToken, this.CurrentToken.TokenType, "Option List"));
 				}
 
 				optionsList.Add(optionElement);
@@ -546,7 +546,7 @@ namespace Framework.Formatting
 						goto done;
 
 					case TokenType.EOF:
-						throw new TemplateParseException("Unexpected end-of-file.");
+						throw new TemplateParseException(ParseErrors.UnexpectedEndOfFile);
 
 					case TokenType.QuotedStringStart:
 						if (name == null)
@@ -554,7 +554,7 @@ namespace Framework.Formatting
 							// Example:  {{Abc "prefix" }}
 							if (optionalPrefix != null)
 							{
-								throw new TemplateParseException("Only one Prefix string is allowed.");
+								throw new TemplateParseException(ParseErrors.OnlyOnePrefixStringAllowed);
 							}
 
 							optionalPrefix = this.ReadQuotedString();
@@ -564,7 +564,7 @@ namespace Framework.Formatting
 							// Example:  {Abc " suffix"}
 							if (optionalSuffix != null)
 							{
-								throw new TemplateParseException("Only one Suffix string is allowed.");
+								throw new TemplateParseException(ParseErrors.OnlyOneSuffixStringAllowed);
 							}
 
 							optionalSuffix = this.ReadQuotedString();
@@ -579,7 +579,7 @@ namespace Framework.Formatting
 							// Example:  {C{{Data}, b}}
 							if (optionalIfNullPrefix != null)
 							{
-								throw new TemplateParseException("Only one Leading Separator string is allowed.");
+								throw new TemplateParseException(ParseErrors.OnlyOneLeadingSeparatorStringAllowed);
 							}
 
 							optionalIfNullPrefix = this.ReadSeparator();
@@ -589,7 +589,7 @@ namespace Framework.Formatting
 							// Example:  {Data[, -]}
 							if (optionalIfEmptySuffix != null)
 							{
-								throw new TemplateParseException("Only one Trailing Separator string is allowed.");
+								throw new TemplateParseException(ParseErrors.OnlyOneTrailingSeparatorStringAllowed);
 							}
 
 							optionalIfEmptySuffix = this.ReadSeparator();
@@ -610,7 +610,7 @@ namespace Framework.Formatting
 						{
 							// Example:  {L}
 							// Expression must be preceeded by a path
-							throw new TemplateParseException("Option List must come after the Member Path.");
+							throw new TemplateParseException(ParseErrors.OptionListMustComeAfterMemberPath);
 						}
 
 						// An option list ends the expression, so nothing may follow it inside the
@@ -624,7 +624,7 @@ namespace Framework.Formatting
 						{
 							// Example:  {[{C}|-]]
 							// Expression must be preceeded by a path
-							throw new TemplateParseException("Conditional Format List must come after the Member Path.");
+							throw new TemplateParseException(ParseErrors.ConditionalFormatListMustComeAfterMemberPath);
 						}
 
 						conditionalsList = this.ReadConditionalFormatList();
@@ -632,7 +632,7 @@ namespace Framework.Formatting
 						break;
 
 					default:
-						throw new TemplateParseException(string.Format("Unexpected token: '{0}'.", this.CurrentToken.TokenType));
+						throw new TemplateParseException(string.Format(ParseErrors.UnexpectedToken, this.CurrentToken.TokenType));
 				}
 			}
 
@@ -644,7 +644,7 @@ namespace Framework.Formatting
 			// separator still fails here.
 			if (name == null)
 			{
-				throw new TemplateParseException("Member Path is Missing.");
+				throw new TemplateParseException(ParseErrors.MemberPathIsMissing);
 			}
 
 			return new MemberExpression(optionalIfNullPrefix, optionalIfEmptySuffix, optionalPrefix, optionalSuffix, name, optionsList, conditionalsList);

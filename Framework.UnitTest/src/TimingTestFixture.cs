@@ -495,7 +495,7 @@ namespace Framework
             var fastest = results.Min(result => result.Measurement);
             var slowest = results.Max(result => result.Measurement);
             var average = results.Average(result => result.Measurement);
-            var stdDevZ = CalculateStdDevP(results);
+            var stdDevP = CalculateStdDevP(results);
             // In Auto mode the unit is chosen from the fastest set, so every figure on the line
             // uses the same unit.
             var timingUnit = TimingUnit == TimingUnit.Auto ? CalculateTimingUnit(fastest) : TimingUnit;
@@ -507,7 +507,7 @@ namespace Framework
                       FormatTime(fastest, timingUnit),
                       FormatTime(slowest, timingUnit),
                       FormatTime(average, timingUnit), FormatTime(average/RepeatCount),
-                      FormatTime(stdDevZ, timingUnit), stdDevZ/average*100);
+                      FormatTime(stdDevP, timingUnit), stdDevP/average*100);
             sb.AppendLine();
 
             Console.WriteLine(sb);
@@ -580,7 +580,7 @@ namespace Framework
         {
             var runs = results.Count();
             var average = results.Average(timing => timing.Measurement);
-            var totalNormalized = results.Aggregate(0.0, (total, next) => total += Math.Pow(next.Measurement - average, 2));
+            var totalNormalized = results.Aggregate(0.0, (total, next) => total + Math.Pow(next.Measurement - average, 2));
 
             return Math.Sqrt(totalNormalized/runs);
         }
@@ -882,7 +882,7 @@ namespace Framework
                         break;
                     }
 
-                    for (var baseType = attributeType; baseType != (Type)null && baseType != typeof(object); baseType = baseType.BaseType)
+                    for (var baseType = attributeType; baseType != null && baseType != typeof(object); baseType = baseType.BaseType)
                     {
                         if (baseType.FullName == attributeName)
                         {

@@ -293,10 +293,10 @@ namespace Framework
             // exact public match and then a case-insensitive match that includes non-public and
             // static members.
             MemberInfo retVal = MemberPathCache.GetPropertyInfo(type, name);
-            if ((retVal == null))
+            if (retVal == null)
             {
                 retVal = MemberPathCache.GetFieldInfo(type, name);
-                if ((retVal == null))
+                if (retVal == null)
                 {
                     retVal = GetSimpleMethodInfo(type, name);
                 }

@@ -9,12 +9,12 @@ namespace Framework
 	/// </summary>
 	public struct NumberState
 	{
-		private const byte IsNegativeMask         = (byte)0x01;
-		private const byte IsZeroMask             = (byte)0x02;
-		private const byte IsPositiveMask         = (byte)0x04;
-		private const byte IsOneMask              = (byte)0x08;
-		private const byte IsMinusOneMask         = (byte)0x10;
-		private const byte IsNumberMask           = (byte)0x20;
+		private const byte IsNegativeMask         = 0x01;
+		private const byte IsZeroMask             = 0x02;
+		private const byte IsPositiveMask         = 0x04;
+		private const byte IsOneMask              = 0x08;
+		private const byte IsMinusOneMask         = 0x10;
+		private const byte IsNumberMask           = 0x20;
 
 		private readonly byte flags;
 		private readonly byte typeCode;
@@ -131,10 +131,10 @@ namespace Framework
 		public NumberState(DateTime value, DateTime reference)
 			: this(TypeCode.DateTime, false)
 		{
-			TimeSpan Diff = value - reference;
-			if (Diff < TimeSpan.Zero)
+			TimeSpan difference = value - reference;
+			if (difference < TimeSpan.Zero)
 				this.flags |= IsNegativeMask;
-			else if (Diff == TimeSpan.Zero)
+			else if (difference == TimeSpan.Zero)
 				this.flags |= IsZeroMask;
 			else
 				this.flags |= IsPositiveMask;

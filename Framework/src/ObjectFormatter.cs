@@ -158,7 +158,7 @@ namespace Framework
                 // Local member path cache resolves the member path for the current object target as efficiently as possible...
                 object value = expression.IsSelf ? target : (expression.IsAlternateSource ? this.GetCustomValue(expression.Name) : this.localMemberPathCache.GetValue(target, expression.Name));
                 // Database nulls are treated like null, so the null option applies to them too.
-                if ((object)value == DBNull.Value)
+                if (value == DBNull.Value)
                     value = null;
 
                 string result;
@@ -702,15 +702,15 @@ namespace Framework
                             // With weak unique dependency, duplicates that remain are restored to their original values...
                             if (isWeakUniqueDependencyOptionOn && StringHelper.FindDuplicateStringsIndexesCore(StringHelper.GetSubset(result, duplicateIndexes)).Count > 0)
                             {
-                                bool isStrongUniqueDependencyOptionOns = currentDependency.IsUniqueWeakDependencyOptionOn;
-                                for (int j = isStrongUniqueDependencyOptionOns ? 0 : i; j <= i; j++)
+                                bool isStrongUniqueDependencyOptionOn = currentDependency.IsUniqueWeakDependencyOptionOn;
+                                for (int j = isStrongUniqueDependencyOptionOn ? 0 : i; j <= i; j++)
                                 {
                                     string value = duplicateKeyCache[j];
                                     foreach (int index in duplicateDictionary[value])
                                         result[index] = value;
                                 }
 
-                                if (isStrongUniqueDependencyOptionOns)
+                                if (isStrongUniqueDependencyOptionOn)
                                     break;
                             }
                         }
@@ -821,7 +821,7 @@ namespace Framework
                 if (simpleMemberExpression == null || !simpleMemberExpression.IsSimpleMemberPath)
                     return null;
 
-                var commonGetter = this.FindCommonGetter(cleanValues, ((MemberExpression)this.formatOption).Name);
+                var commonGetter = this.FindCommonGetter(cleanValues, simpleMemberExpression.Name);
                 if (commonGetter == null)
                     return null;
 

@@ -218,9 +218,7 @@ namespace Framework
 
         public static string[] CombineFragmentsToArray(char separator, params string[] fragments)
         {
-            List<string> output = SplitFragmentsToList(separator, fragments);
-            return output.ToArray();
-
+            return SplitFragmentsToList(separator, fragments).ToArray();
         }
 
         public static List<string> SplitFragmentsToList(char separator, params string[] fragments)
@@ -662,7 +660,7 @@ namespace Framework
                 // becomes "Abc Def". With preserveUpperCase the result is "ABC Def".
                 value = textInfo.ToLower(value);
             }
-            return CultureInfo.InvariantCulture.TextInfo.ToTitleCase(value);
+            return textInfo.ToTitleCase(value);
         }
 
         /// <summary>
